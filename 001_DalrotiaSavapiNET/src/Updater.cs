@@ -1,0 +1,177 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Utilizr.Extensions;
+using Utilizr.Logging;
+using Log = Utilizr.Logging.Log;
+
+namespace Dalrotia.SavapiNET
+{
+    public class Updater
+    {
+        private int currentUpdateProcessId;
+
+        public event EventHandler<UpdateFinishedEventArgs> UpdateFinished;
+
+        /// <summary>
+        /// The updater is started only after its signature check passes; otherwise nothing runs.
+        /// </summary>
+        public void UpdateEngine()
+        {
+            var programPath = Path.Combine(Savapi.SavapiSdkBinPath, "avupdate.exe");
+
+            if (!IsDalrotiaSignedFile(programPath))
+            {
+                throw new InvalidProgramException("Avupdate.exe is corrupted or could not be found.");
+            }
+
+            UpdateEngine(programPath, "--config=avupdate-savapilib-engine.conf --check-product");
+        }
+
+        public void UpdateEngine(string programPath, string parameters)
+        {
+            // Runs hidden, with the SDK bin folder as the working directory.
+            var startInfo = new ProcessStartInfo
+            {
+                FileName = programPath,
+                Arguments = " " + parameters,
+                WindowStyle = ProcessWindowStyle.Hidden,
+                WorkingDirectory = Savapi.SavapiSdkBinPath,
+                CreateNoWindow = true
+            };
+
+            // Does not wait for the updater; completion is handled through Exited.
+            var process = Process.Start(startInfo);
+
+            if (process == null)
+            {
+                throw new Exception(string.Format("Could not start {0} {1}.", programPath, parameters));
+            }
+
+
+            // Without this, the Exited event is never raised.
+            process.EnableRaisingEvents = true;
+
+            process.Exited += (sender, args) =>
+            {
+                try
+                {
+                    var p = sender as Process;
+                    HandleUpddateFinished(p);
+                }
+                catch (Exception ex)
+                {
+                    Utilizr.Logging.Log.Exception("SAVAPI", ex);
+                }
+            };
+
+            // Covers a process that had already exited before the handler was attached. This call
+            // and the Exited handler can then both run for the same process.
+            if (process.HasExited)
+            {
+                try
+                {
+                    HandleUpddateFinished(process);
+                }
+                catch (Exception ex)
+                {
+                    Utilizr.Logging.Log.Exception("SAVAPI", ex);
+                }
+            }
+        }
+
+        private void HandleUpddateFinished(Process updateProcess)
+        {
+            if (updateProcess.ExitCode == -1)
+            {
+                string reason = "An error occurred while running an av update.";
+                try
+                {
+                    string logPath = Path.Combine(Path.GetDirectoryName(updateProcess.StartInfo.FileName), "avupdate.log");
+                    if (File.Exists(logPath))
+                    {
+                        string logContent = File.ReadAllText(logPath);
+                        reason = string.Format("{0}{1}Update log: {2}", reason, Environment.NewLine, logContent);
+                    }
+                    else
+                    {
+                        reason = string.Format("{0} Unable to get more information, log file {1} was not found.", reason, logPath);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    reason = string.Format("{0} Failed to get update log's content: {1}", reason, ex.Message);
+                    Utilizr.Logging.Log.Exception("SAVAPI", ex);
+                }
+            }
+
+            // Only exit code 0 triggers a reload. It runs on a pool thread so the caller of this
+            // method is not held up by it.
+            if (updateProcess.ExitCode == 0)
+            {
+                ThreadPool.QueueUserWorkItem(o =>
+                {
+                    try
+                    {
+                        // While one reload is in progress, finish notifications for other update
+                        // processes skip theirs.
+                        if (Interlocked.CompareExchange(ref currentUpdateProcessId, updateProcess.Id, 0) != 0)
+                        {
+                            return;
+                        }
+                        if (Savapi.IsInitialized)
+                        {
+                            Savapi.ReloadEngine();
+                        }
+                        Interlocked.Exchange(ref currentUpdateProcessId, 0);
+                    }
+                    catch (Exception ex)
+                    {
+                        Utilizr.Logging.Log.Exception("SAVAPI", ex);
+                    }
+                });
+            }
+			// Raised for every exit code, without waiting for the reload. Exit codes with no named
+			// UpdateResult value pass through the cast unchanged.
+			UpdateFinished?.Invoke(this, new UpdateFinishedEventArgs((UpdateResult)updateProcess.ExitCode));
+        }
+
+        private static bool IsDalrotiaSignedFile(string filePath)
+        {
+            X509Certificate signingCert;
+            try
+            {
+                // Throws for a missing or unsigned file, which counts here as not signed.
+                signingCert = X509Certificate.CreateFromSignedFile(filePath);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            var chain = new X509Chain();
+            // The chain is built without revocation lookups and ignores certificate validity
+            // times. The subject must then contain the given name.
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
+            if (!chain.Build(new X509Certificate2(signingCert)))
+            {
+                return false;
+            }
+
+            return signingCert.Subject.Contains("Dalrotia");
+        }
+    }
+
+    public class UpdateFinishedEventArgs : EventArgs
+    {
+        public UpdateResult UpdateResult;
+
+        public UpdateFinishedEventArgs(UpdateResult updateResult)
+        {
+            UpdateResult = updateResult;
+        }
+    }
+}
