@@ -146,8 +146,8 @@ namespace Dalrotia.SavapiNET
         /// </summary>
         public static bool IsInitialized
         {
-            // Initialization state is inferred only from the stored properties; Uninitialize never
-            // clears them, so this stays true after the engine has been shut down.
+            // Initialization state is inferred only from the stored properties; Uninitialize
+            // clears them once the engine has been shut down.
             get { return globalInitProperties != null; }
         }
 
@@ -470,6 +470,7 @@ namespace Dalrotia.SavapiNET
             // If an earlier step throws, the core uninitialize and the library release are
             // skipped.
             CheckResult(NativeMethods.SAVAPI_uninitialize());
+            globalInitProperties = null;
             if (savapiModuleHandle != IntPtr.Zero)
             {
                 // The handle is not reset to IntPtr.Zero, so a second Uninitialize would release
@@ -594,11 +595,11 @@ namespace Dalrotia.SavapiNET
         /// The status to check
         /// </param>
         /// <exception cref="SavapiException">
-        /// Is thrown if status has not been Status.Ok
+        /// Is thrown if status has not been Status.Success
         /// </exception>
         internal static void CheckResult(Status status)
         {
-            if (status != Status.Ok)
+            if (status != Status.Success)
             {
                 // Every non-Ok status becomes a SavapiException carrying that status as Code.
                 throw new SavapiException(status);

@@ -563,7 +563,7 @@ namespace Dalrotia.SavapiNET
                 result = NativeMethods.SAVAPI_get(savapiInstance, option, valueBuffer, ref size);
             }
 
-            if (result != Status.Ok)
+            if (result != Status.Success)
                 return string.Empty;
 
             return valueBuffer.ToString();

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
-using Utilizr.Extensions;
 using Utilizr.Logging;
 using Log = Utilizr.Logging.Log;
 
