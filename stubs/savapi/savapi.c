@@ -14,6 +14,8 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <poll.h>
+#include <sys/inotify.h>
 #include <sys/stat.h>
 #include <unistd.h>
 #include <zlib.h>
@@ -27,7 +29,8 @@ enum {
     ST_BUFFER_TOO_SMALL = 4, ST_VDF_NOT_FOUND = 8, ST_ENGINE_NOT_FOUND = 13, ST_NOT_SUPPORTED = 19,
     ST_OPTION_NOT_SUPPORTED = 21, ST_ABORTED = 31, ST_FILE_OPEN = 33, ST_DIR_NOT_EXISTS = 39,
     ST_FILE_CREATE = 47, ST_APC_NOT_INITIALIZED = 96, ST_APC_ALREADY_INITIALIZED = 97,
-    ST_OA_NOT_INITIALIZED = 2000, ST_OA_INITIALIZED = 2001
+    ST_OA_NOT_INITIALIZED = 2000, ST_OA_INITIALIZED = 2001, ST_OA_NO_INSTANCES_CREATED = 2002,
+    ST_OA_INSTANCES_CREATED = 2003, ST_OA_NO_SCAN_IN_PROGRESS = 2004, ST_OA_SCAN_IN_PROGRESS = 2005, ST_OA_ERROR = 2007
 };
 
 enum { LOG_DEBUG, LOG_INFO, LOG_WARNING, LOG_ALERT, LOG_ERROR };
@@ -608,6 +611,78 @@ EXPORT int SAVAPI_APC_uninitialize(void)
     return ST_SUCCESS;
 }
 
+/* ---- on-access ---- */
+typedef int (*instance_callback)(instance *in);
+typedef struct { const wchar16 *filename; uint32_t pid; const char *sid; uint64_t sid_len; } oa_file_result;
+enum { OA_ALLOW, OA_DENY, OA_DELETE, OA_RENAME, OA_WIPE };
+
+static instance **oa_instances;
+static uint32_t oa_count, oa_next;
+static instance_callback oa_uninit;
+static int oa_scanning, oa_stop_pipe[2];
+static pthread_t oa_thread;
+
+/* Scans a file written or moved into a watched folder with one of the on-access instances and
+   applies the verdict of its OnAccessFileResult callback to a detection. */
+static void oa_scan(const char *path)
+{
+    size_t length, n = strlen(path);
+    if (n > 9 && !strcmp(path + n - 9, ".infected")) return;
+    unsigned char *data = read_file(path, &length);
+    if (!data) return;
+    instance *in = oa_instances[oa_next++ % oa_count];
+    int status = ST_SUCCESS;
+    const signature *found = scan_object(in, data, length, path, FT_REGULAR, 0, &status);
+    free(data);
+    if (!found) return;
+    wchar16 *wide = to_utf16(path);
+    oa_file_result result = { wide, 0, NULL, 0 };
+    int verdict = call(in, CB_OA_FILE_RESULT, &result);
+    free(wide);
+    if (verdict == OA_DELETE) unlink(path);
+    else if (verdict == OA_RENAME) {
+        char *renamed = malloc(n + 10);
+        rename(path, strcat(strcpy(renamed, path), ".infected"));
+        free(renamed);
+    } else if (verdict == OA_WIPE) {
+        FILE *f = fopen(path, "r+b");
+        if (f) {
+            for (size_t i = 0; i < length; i++) fputc(0, f);
+            fclose(f);
+        }
+        unlink(path);
+    } else log_message(LOG_WARNING, "%s: %s, access %s", path, found->name, verdict == OA_DENY ? "denied" : "allowed");
+}
+
+/* There is no file-system filter driver here: the folders named in SAVAPI_OA_WATCH (separated
+   by ':') are watched with inotify. */
+static void *oa_watch(void *unused)
+{
+    (void)unused;
+    char *folders = strdup(getenv("SAVAPI_OA_WATCH") ? getenv("SAVAPI_OA_WATCH") : ""), *names[64];
+    int fd = inotify_init1(0), watches[64], count = 0;
+    for (char *folder = strtok(folders, ":"); folder && count < 64; folder = strtok(NULL, ":")) {
+        names[count] = folder;
+        watches[count++] = inotify_add_watch(fd, folder, IN_CLOSE_WRITE | IN_MOVED_TO);
+    }
+    struct pollfd fds[2] = { { fd, POLLIN, 0 }, { oa_stop_pipe[0], POLLIN, 0 } };
+    char buffer[65536] __attribute__((aligned(8))), path[8192];
+    while (poll(fds, 2, -1) > 0 && !(fds[1].revents & POLLIN)) {
+        ssize_t n = read(fd, buffer, sizeof buffer);
+        for (char *p = buffer; n > 0 && p < buffer + n; p += sizeof(struct inotify_event) + ((struct inotify_event *)p)->len) {
+            struct inotify_event *event = (struct inotify_event *)p;
+            for (int i = 0; i < count; i++)
+                if (watches[i] == event->wd && event->len) {
+                    snprintf(path, sizeof path, "%s/%s", names[i], event->name);
+                    oa_scan(path);
+                }
+        }
+    }
+    close(fd);
+    free(folders);
+    return NULL;
+}
+
 EXPORT int SAVAPI_OA_initialize(oa_init_data *data)
 {
     if (!data) return ST_INVALID_PARAMETER;
@@ -618,14 +693,56 @@ EXPORT int SAVAPI_OA_initialize(oa_init_data *data)
     return ST_SUCCESS;
 }
 
+EXPORT int SAVAPI_OA_create_instances(instance_callback init, instance_callback uninit)
+{
+    if (!oa_initialized) return ST_OA_NOT_INITIALIZED;
+    if (oa_instances) return ST_OA_INSTANCES_CREATED;
+    oa_instances = calloc(oa_threads ? oa_threads : 1, sizeof *oa_instances);
+    oa_count = oa_threads ? oa_threads : 1;
+    oa_uninit = uninit;
+    for (uint32_t i = 0; i < oa_count; i++) {
+        SAVAPI_create_instance(NULL, &oa_instances[i]);
+        if (init) init(oa_instances[i]);
+    }
+    return ST_SUCCESS;
+}
+
+EXPORT int SAVAPI_OA_start_scan(void)
+{
+    if (!oa_initialized) return ST_OA_NOT_INITIALIZED;
+    if (!oa_instances) return ST_OA_NO_INSTANCES_CREATED;
+    if (oa_scanning) return ST_OA_SCAN_IN_PROGRESS;
+    if (pipe(oa_stop_pipe) || pthread_create(&oa_thread, NULL, oa_watch, NULL)) return ST_OA_ERROR;
+    oa_scanning = 1;
+    log_message(LOG_INFO, "on-access scanning started");
+    return ST_SUCCESS;
+}
+
+EXPORT int SAVAPI_OA_stop_scan(void)
+{
+    if (!oa_initialized) return ST_OA_NOT_INITIALIZED;
+    if (!oa_scanning) return ST_OA_NO_SCAN_IN_PROGRESS;
+    if (write(oa_stop_pipe[1], "", 1) != 1) return ST_OA_ERROR;
+    pthread_join(oa_thread, NULL);
+    close(oa_stop_pipe[0]);
+    close(oa_stop_pipe[1]);
+    oa_scanning = 0;
+    log_message(LOG_INFO, "on-access scanning stopped");
+    return ST_SUCCESS;
+}
+
 EXPORT int SAVAPI_OA_uninitialize(void)
 {
     if (!oa_initialized) return ST_OA_NOT_INITIALIZED;
+    if (oa_scanning) SAVAPI_OA_stop_scan();
+    for (uint32_t i = 0; oa_instances && i < oa_count; i++) {
+        if (oa_uninit) oa_uninit(oa_instances[i]);
+        SAVAPI_release_instance(&oa_instances[i]);
+    }
+    free(oa_instances);
+    oa_instances = NULL;
     oa_initialized = 0;
     return ST_SUCCESS;
 }
 
-EXPORT int SAVAPI_OA_create_instances(void *init, void *uninit) { (void)init; (void)uninit; return ST_NOT_SUPPORTED; }
-EXPORT int SAVAPI_OA_start_scan(void) { return ST_NOT_SUPPORTED; }
-EXPORT int SAVAPI_OA_stop_scan(void) { return ST_NOT_SUPPORTED; }
 EXPORT int SAVAPI_reload_engine_ex(global_init *init) { (void)init; return ST_NOT_SUPPORTED; }
