@@ -655,31 +655,37 @@ static void oa_scan(const char *path)
 }
 
 /* There is no file-system filter driver here: the folders named in SAVAPI_OA_WATCH (separated
-   by ':') are watched with inotify. */
+   by ':') are watched with inotify, from the start of the scan on. */
+static char *oa_folders, *oa_names[64];
+static int oa_inotify, oa_watches[64], oa_watch_count;
+
+static void oa_add_watches(void)
+{
+    oa_folders = strdup(getenv("SAVAPI_OA_WATCH") ? getenv("SAVAPI_OA_WATCH") : "");
+    oa_inotify = inotify_init1(0);
+    oa_watch_count = 0;
+    for (char *folder = strtok(oa_folders, ":"); folder && oa_watch_count < 64; folder = strtok(NULL, ":")) {
+        oa_names[oa_watch_count] = folder;
+        oa_watches[oa_watch_count++] = inotify_add_watch(oa_inotify, folder, IN_CLOSE_WRITE | IN_MOVED_TO);
+    }
+}
+
 static void *oa_watch(void *unused)
 {
     (void)unused;
-    char *folders = strdup(getenv("SAVAPI_OA_WATCH") ? getenv("SAVAPI_OA_WATCH") : ""), *names[64];
-    int fd = inotify_init1(0), watches[64], count = 0;
-    for (char *folder = strtok(folders, ":"); folder && count < 64; folder = strtok(NULL, ":")) {
-        names[count] = folder;
-        watches[count++] = inotify_add_watch(fd, folder, IN_CLOSE_WRITE | IN_MOVED_TO);
-    }
-    struct pollfd fds[2] = { { fd, POLLIN, 0 }, { oa_stop_pipe[0], POLLIN, 0 } };
+    struct pollfd fds[2] = { { oa_inotify, POLLIN, 0 }, { oa_stop_pipe[0], POLLIN, 0 } };
     char buffer[65536] __attribute__((aligned(8))), path[8192];
     while (poll(fds, 2, -1) > 0 && !(fds[1].revents & POLLIN)) {
-        ssize_t n = read(fd, buffer, sizeof buffer);
+        ssize_t n = read(oa_inotify, buffer, sizeof buffer);
         for (char *p = buffer; n > 0 && p < buffer + n; p += sizeof(struct inotify_event) + ((struct inotify_event *)p)->len) {
             struct inotify_event *event = (struct inotify_event *)p;
-            for (int i = 0; i < count; i++)
-                if (watches[i] == event->wd && event->len) {
-                    snprintf(path, sizeof path, "%s/%s", names[i], event->name);
+            for (int i = 0; i < oa_watch_count; i++)
+                if (oa_watches[i] == event->wd && event->len) {
+                    snprintf(path, sizeof path, "%s/%s", oa_names[i], event->name);
                     oa_scan(path);
                 }
         }
     }
-    close(fd);
-    free(folders);
     return NULL;
 }
 
@@ -712,7 +718,9 @@ EXPORT int SAVAPI_OA_start_scan(void)
     if (!oa_initialized) return ST_OA_NOT_INITIALIZED;
     if (!oa_instances) return ST_OA_NO_INSTANCES_CREATED;
     if (oa_scanning) return ST_OA_SCAN_IN_PROGRESS;
-    if (pipe(oa_stop_pipe) || pthread_create(&oa_thread, NULL, oa_watch, NULL)) return ST_OA_ERROR;
+    if (pipe(oa_stop_pipe)) return ST_OA_ERROR;
+    oa_add_watches();
+    pthread_create(&oa_thread, NULL, oa_watch, NULL);
     oa_scanning = 1;
     log_message(LOG_INFO, "on-access scanning started");
     return ST_SUCCESS;
@@ -726,6 +734,8 @@ EXPORT int SAVAPI_OA_stop_scan(void)
     pthread_join(oa_thread, NULL);
     close(oa_stop_pipe[0]);
     close(oa_stop_pipe[1]);
+    close(oa_inotify);
+    free(oa_folders);
     oa_scanning = 0;
     log_message(LOG_INFO, "on-access scanning stopped");
     return ST_SUCCESS;
@@ -745,4 +755,25 @@ EXPORT int SAVAPI_OA_uninitialize(void)
     return ST_SUCCESS;
 }
 
-EXPORT int SAVAPI_reload_engine_ex(global_init *init) { (void)init; return ST_NOT_SUPPORTED; }
+/* Loads the signatures from the given folder; instances created before keep the ones they were
+   created with, instances created after get the new ones. */
+EXPORT int SAVAPI_reload_engine_ex(global_init *init)
+{
+    if (!init || !init->engine_dir) return ST_INVALID_PARAMETER;
+    char *vdf = to_utf8(init->vdf_dir ? init->vdf_dir : init->engine_dir, 1);
+    sigdb *db = load_db(vdf);
+    int status = ST_SUCCESS;
+    pthread_mutex_lock(&lock);
+    if (!initialized) status = ST_NOT_INITIALIZED;
+    else if (!db) status = ST_VDF_NOT_FOUND;
+    else {
+        release_db(current_db);
+        current_db = db;
+        db = NULL;
+    }
+    release_db(db);
+    pthread_mutex_unlock(&lock);
+    if (status == ST_SUCCESS) log_message(LOG_INFO, "engine reloaded from %s", vdf);
+    free(vdf);
+    return status;
+}

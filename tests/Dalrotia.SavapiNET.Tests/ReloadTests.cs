@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Xunit;
+
+namespace Dalrotia.SavapiNET.Tests
+{
+    public class ReloadTests
+    {
+        private const string NewSignature = "sig W32/StandIn.Reloaded none no 5354414e442d494e2d52454c4f41444544\n";
+        private const string NewContent = "STAND-IN-RELOADED";
+
+        /// <summary>
+        /// A copy of the deployed engine folder, so that a test may change its files.
+        /// </summary>
+        private static string CopyEngine(string folder)
+        {
+            var copy = Path.Combine(folder, "Savapi");
+            Directory.CreateDirectory(copy);
+            foreach (var file in Directory.GetFiles(Engine.BinPath.Replace('\\', '/')))
+            {
+                File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+            }
+            return copy;
+        }
+
+        private static void AddSignature(string folder, string version)
+        {
+            var vdf = Path.Combine(folder, "savapi.vdf");
+            File.WriteAllText(vdf, File.ReadAllText(vdf).Replace("version 8.19.44.12", "version " + version) + NewSignature);
+        }
+
+        private static ScanStatus Scan(Scanner scanner, string file)
+        {
+            var status = ScanStatus.Error;
+            EventHandler<FileStatusEventArgs> handler = (sender, e) => status = e.FileStatusData.ScanAnswer;
+            scanner.OnReportFileStatus += handler;
+            scanner.ScanFile(file);
+            scanner.OnReportFileStatus -= handler;
+            return status;
+        }
+
+        [Theory]
+        [InlineData(EngineReloadHandling.Automatic)]
+        [InlineData(EngineReloadHandling.Manual)]
+        public void ReloadEngineMovesTheEngineAndReloadsScanners(EngineReloadHandling handling)
+        {
+            using (var engine = new Engine())
+            {
+                Savapi.Uninitialize();
+                var engineFolder = CopyEngine(engine.Folder);
+                Savapi.Initialize(new SavapiGlobalInitProperties { ProductId = 1, EngineDirectoryPath = engineFolder, VdfsDirectoryPath = engineFolder }, ProtectionCloud.Disabled, OnAccessScan.Disabled, handling);
+                var reloaded = 0;
+                EventHandler<EventArgs> onReloaded = (sender, e) => reloaded++;
+                Savapi.EngineReloaded += onReloaded;
+                try
+                {
+                    using (var scanner = Savapi.CreateScanner())
+                    {
+                        var file = engine.Write("new.exe", NewContent);
+                        scanner.Options.ScanProgress = true;
+                        Assert.Equal(ScanStatus.Clean, Scan(scanner, file));
+
+                        AddSignature(engineFolder, "8.19.45.0");
+                        Savapi.ReloadEngine();
+                        Assert.Equal(1, reloaded);
+                        var moved = Assert.Single(Directory.GetDirectories(engine.Folder, "Savapi.reload-*"));
+                        Assert.Equal(handling == EngineReloadHandling.Automatic ? ScanStatus.Infected : ScanStatus.Clean, Scan(scanner, file));
+                        Assert.True(scanner.Options.ScanProgress);
+                        Assert.Equal(new Version(handling == EngineReloadHandling.Automatic ? "8.19.45.0" : "8.19.44.12"), scanner.Options.VdfVersion);
+
+                        // The next reload runs from a new folder and removes the older one.
+                        Savapi.ReloadEngine();
+                        Assert.NotEqual(moved, Assert.Single(Directory.GetDirectories(engine.Folder, "Savapi.reload-*")));
+
+                        var e = Assert.Throws<SavapiException>(() => Savapi.ReloadEngine(new SavapiGlobalInitProperties { EngineDirectoryPath = engine.Folder, VdfsDirectoryPath = engine.Folder }));
+                        Assert.Equal(Status.VdfNotFound, e.Code);
+                        Assert.Equal(2, reloaded);
+                    }
+                }
+                finally
+                {
+                    Savapi.EngineReloaded -= onReloaded;
+                }
+            }
+        }
+
+        private static void Run(string program, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                var error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, program + ": " + error);
+            }
+        }
+
+        [Fact]
+        public void UpdateEngineRunsOnlyASignedUpdaterAndReloads()
+        {
+            using (var engine = new Engine())
+            {
+                Savapi.Uninitialize();
+                var sdk = CopyEngine(engine.Folder);
+                Savapi.SavapiSdkBinPath = sdk;
+                Savapi.Initialize(1);
+                var results = new List<UpdateResult>();
+                var reloaded = new ManualResetEventSlim();
+                EventHandler<UpdateFinishedEventArgs> onFinished = (sender, e) => { lock (results) results.Add(e.UpdateResult); };
+                EventHandler<EventArgs> onReloaded = (sender, e) => reloaded.Set();
+                Savapi.Updater.UpdateFinished += onFinished;
+                Savapi.EngineReloaded += onReloaded;
+                // A throwaway certificate whose subject holds "Dalrotia", trusted only for this test.
+                var key = Path.Combine(engine.Folder, "key.pem");
+                var certificateFile = Path.Combine(engine.Folder, "certificate.pem");
+                Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj \"/CN=Dalrotia Test Signing\" -keyout " + key + " -out " + certificateFile);
+                var certificate = new X509Certificate2(certificateFile);
+                var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                try
+                {
+                    Assert.Throws<InvalidProgramException>(() => Savapi.Updater.UpdateEngine());
+                    Assert.Empty(results);
+
+                    var updater = Path.Combine(sdk, "avupdate.exe");
+                    Run("osslsigncode", "sign -certs " + certificateFile + " -key " + key + " -in " + updater + " -out " + updater + ".signed");
+                    File.Copy(updater + ".signed", updater, true);
+                    store.Add(certificate);
+                    var update = Path.Combine(sdk, "update");
+                    Directory.CreateDirectory(update);
+                    File.Copy(Path.Combine(sdk, "savapi.vdf"), Path.Combine(update, "savapi.vdf"));
+                    AddSignature(update, "8.19.45.0");
+
+                    Savapi.Updater.UpdateEngine();
+                    Assert.True(reloaded.Wait(30000));
+                    Assert.Equal(UpdateResult.Success, results.First());
+                    using (var scanner = Savapi.CreateScanner())
+                    {
+                        Assert.Equal(ScanStatus.Infected, Scan(scanner, engine.Write("new.exe", NewContent)));
+                    }
+
+                    results.Clear();
+                    Savapi.Updater.UpdateEngine();
+                    Assert.True(SpinWait.SpinUntil(() => results.Count > 0, 30000));
+                    Assert.Equal(UpdateResult.NothingToUpdate, results[0]);
+                }
+                finally
+                {
+                    store.Remove(certificate);
+                    store.Close();
+                    Savapi.Updater.UpdateFinished -= onFinished;
+                    Savapi.EngineReloaded -= onReloaded;
+                    Savapi.SavapiSdkBinPath = Engine.BinPath;
+                }
+            }
+        }
+    }
+}
