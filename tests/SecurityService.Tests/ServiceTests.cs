@@ -47,6 +47,8 @@ namespace SecurityService.Tests
             using (var service = StartService(Bin, lockFile, errors))
             {
                 Assert.True(SpinWait.SpinUntil(() => States(errors).Contains("SERVICE_RUNNING"), 30000), string.Join("\n", errors));
+                // mono-service sets up its signal handling once OnStart has returned.
+                Thread.Sleep(2000);
                 Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
                 Assert.True(service.WaitForExit(30000));
                 service.WaitForExit();
