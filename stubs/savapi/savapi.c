@@ -703,8 +703,8 @@ EXPORT int SAVAPI_OA_create_instances(instance_callback init, instance_callback 
 {
     if (!oa_initialized) return ST_OA_NOT_INITIALIZED;
     if (oa_instances) return ST_OA_INSTANCES_CREATED;
-    oa_instances = calloc(oa_threads ? oa_threads : 1, sizeof *oa_instances);
     oa_count = oa_threads ? oa_threads : 1;
+    oa_instances = calloc(oa_count, sizeof *oa_instances);
     oa_uninit = uninit;
     for (uint32_t i = 0; i < oa_count; i++) {
         SAVAPI_create_instance(NULL, &oa_instances[i]);
