@@ -267,9 +267,6 @@ namespace Dalrotia.SavapiNET
             // The 9999 is only an initial capacity; the list can still grow past it.
             onAccessPtrScanners = new List<OnAccessPtrScanners>(9999);
 
-            // This is stored before any native call, so IsInitialized already reports true even if
-            // a later step throws.
-            globalInitProperties = globalInitProps;
             GlobalInitProperties native = new GlobalInitProperties
             {
                 ProgramType = globalInitProps.ProductId,
@@ -321,6 +318,8 @@ namespace Dalrotia.SavapiNET
             // Core initialization must succeed before the cloud and on-access parts are started; a
             // failure throws and leaves both flags false.
             CheckResult(NativeMethods.SAVAPI_initialize(ref native));
+            // Stored once the core is initialized, so IsInitialized stays false when it fails.
+            globalInitProperties = globalInitProps;
             // Enable the APC
             if (protectionCloud == ProtectionCloud.Enabled)
             {
@@ -355,9 +354,14 @@ namespace Dalrotia.SavapiNET
 
         private static int OnAccessUninitCallback(IntPtr savapi_fd)
         {
-            // An unknown descriptor makes Find return null, and the member access then throws
-            // inside a native callback; the entry itself stays in the list after disposal.
-            onAccessPtrScanners.Find(val => (IntPtr)val.savapi_fd == savapi_fd).scanner.Dispose();
+            // An unknown descriptor, or one without a scanner, is left alone; a disposed entry
+            // leaves the list.
+            var index = onAccessPtrScanners.FindIndex(val => (IntPtr)val.savapi_fd == savapi_fd);
+            if (index >= 0)
+            {
+                onAccessPtrScanners[index].scanner?.Dispose();
+                onAccessPtrScanners.RemoveAt(index);
+            }
             return 0;
         }
         

@@ -35,6 +35,7 @@ namespace Dalrotia.SavapiNET
 		/// </summary>
 		private bool isScanning;
 		private bool isOnAccessScanner;
+		private EventHandler<EventArgs> engineReloadedHandler;
 		public ScannerUserData userData;
 
 		public event EventHandler<FileStatusEventArgs> OnReportFileStatus;
@@ -66,11 +67,12 @@ namespace Dalrotia.SavapiNET
 			RegisterCallbacks();
 
 			// The handler captures this scanner, so the subscription keeps the scanner reachable
-			// for as long as Savapi holds it.
-			Savapi.EngineReloaded += (sender, args) =>
+			// until Dispose removes it.
+			engineReloadedHandler = (sender, args) =>
 			{
 				EngineReloaded = true;
 			};
+			Savapi.EngineReloaded += engineReloadedHandler;
 		}
 
 		/// <summary>
@@ -103,8 +105,8 @@ namespace Dalrotia.SavapiNET
 		{
 			// The swap happens before the scan, so the file is scanned by an instance created
 			// after the reload. In Manual mode the flag stays set and the instance is left as it
-			// is.
-			if (EngineReloaded && Savapi.EngineReloadHandling == EngineReloadHandling.Automatic)
+			// is, as is the instance that an on-access scanner borrows.
+			if (EngineReloaded && Savapi.EngineReloadHandling == EngineReloadHandling.Automatic && !isOnAccessScanner)
 			{
 				ReinitializeScanner();
 				EngineReloaded = false;
@@ -314,6 +316,7 @@ namespace Dalrotia.SavapiNET
 		/// </summary>
 		public void Dispose()
 		{
+			Savapi.EngineReloaded -= engineReloadedHandler;
 			UnregisterCallbacks();
 
 			// On access scanners have a SAVAPI instance that is managed by On access scanner

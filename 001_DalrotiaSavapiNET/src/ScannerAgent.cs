@@ -17,6 +17,7 @@ namespace Dalrotia.SavapiNET
 
         private readonly BlockingCollection<string> source;
         private readonly IScanner scanner;
+        private readonly Action scanFinished;
 
         private Thread thread;
         
@@ -25,8 +26,10 @@ namespace Dalrotia.SavapiNET
         /// </summary>
         /// <param name="source">Reference to the scan jobs queue</param>
         /// <param name="scanner">Instance to the given scanner</param>
-        public ScannerAgent(BlockingCollection<string> source, IScanner scanner)
+        /// <param name="scanFinished">Called after each job has been scanned</param>
+        public ScannerAgent(BlockingCollection<string> source, IScanner scanner, Action scanFinished = null)
         {
+            this.scanFinished = scanFinished;
             this.scanner = scanner;
             this.source = source;
         }
@@ -45,6 +48,7 @@ namespace Dalrotia.SavapiNET
                     if (job == StopTag) // Poison pill / stop message
                         break;
                     scanner.ScanFile(job);
+                    scanFinished?.Invoke();
                 }
             });
             thread.Start();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Utilizr.Collections;
 using Log = Utilizr.Logging.Log;
 
@@ -16,6 +17,11 @@ namespace Dalrotia.SavapiNET
         private readonly SavapiOptions options;
         private readonly FileSystemEnumerator fileSystemEnumerator;
         private bool abortScan;
+        /// <summary>
+        /// Paths queued and not yet scanned to the end, including one that an agent has taken but
+        /// not started yet.
+        /// </summary>
+        private int unfinishedScans;
         private List<ScannerAgent> scanAgents = new List<ScannerAgent>();
 
         #region Event Handling
@@ -57,7 +63,7 @@ namespace Dalrotia.SavapiNET
 
             for (var i = 0; i < instanceCount; i++)
             {
-                var scanAgent = new ScannerAgent(scanJobs, scannerFactory());
+                var scanAgent = new ScannerAgent(scanJobs, scannerFactory(), () => Interlocked.Decrement(ref unfinishedScans));
                 scanAgents.Add(scanAgent);
 
                 // The sender passed on is the individual scanner, not the pool.
@@ -117,6 +123,7 @@ namespace Dalrotia.SavapiNET
         /// <param name="filePath">Path to file that should be scanned</param>
         public void EnqueueScan(string filePath)
         {
+            Interlocked.Increment(ref unfinishedScans);
             scanJobs.Add(filePath);
         }
 
@@ -134,7 +141,10 @@ namespace Dalrotia.SavapiNET
                 scanAgent.Scanner.AbortScan();
             }
             //empty the scanJobs queue
-            while (scanJobs.TryTake(out tmp)) ;
+            while (scanJobs.TryTake(out tmp))
+            {
+                Interlocked.Decrement(ref unfinishedScans);
+            }
         }
 
 
@@ -180,8 +190,8 @@ namespace Dalrotia.SavapiNET
         {
             do
             {
-                // Polls every 100 ms until nothing is queued and no scanner is mid-scan.
-                if (scanJobs.Count == 0 && AgentsFinished())
+                // Polls every 100 ms until nothing is queued, taken and unfinished, or mid-scan.
+                if (scanJobs.Count == 0 && AgentsFinished() && Volatile.Read(ref unfinishedScans) == 0)
                     break;
                 System.Threading.Thread.Sleep(100);
             } while (true);

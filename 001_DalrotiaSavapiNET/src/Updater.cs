@@ -53,12 +53,18 @@ namespace Dalrotia.SavapiNET
             // Without this, the Exited event is never raised.
             process.EnableRaisingEvents = true;
 
+            // Whichever of the Exited handler and the HasExited check below comes first handles
+            // the exit; the other one leaves it.
+            var handled = 0;
             process.Exited += (sender, args) =>
             {
                 try
                 {
                     var p = sender as Process;
-                    HandleUpddateFinished(p);
+                    if (Interlocked.Exchange(ref handled, 1) == 0)
+                    {
+                        HandleUpddateFinished(p);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -66,9 +72,8 @@ namespace Dalrotia.SavapiNET
                 }
             };
 
-            // Covers a process that had already exited before the handler was attached. This call
-            // and the Exited handler can then both run for the same process.
-            if (process.HasExited)
+            // Covers a process that had already exited before the handler was attached.
+            if (process.HasExited && Interlocked.Exchange(ref handled, 1) == 0)
             {
                 try
                 {
@@ -104,6 +109,7 @@ namespace Dalrotia.SavapiNET
                     reason = string.Format("{0} Failed to get update log's content: {1}", reason, ex.Message);
                     Utilizr.Logging.Log.Exception("SAVAPI", ex);
                 }
+                Utilizr.Logging.Log.Exception("SAVAPI", new Exception(reason));
             }
 
             // Only exit code 0 triggers a reload. It runs on a pool thread so the caller of this
@@ -120,11 +126,17 @@ namespace Dalrotia.SavapiNET
                         {
                             return;
                         }
-                        if (Savapi.IsInitialized)
+                        try
                         {
-                            Savapi.ReloadEngine();
+                            if (Savapi.IsInitialized)
+                            {
+                                Savapi.ReloadEngine();
+                            }
                         }
-                        Interlocked.Exchange(ref currentUpdateProcessId, 0);
+                        finally
+                        {
+                            Interlocked.Exchange(ref currentUpdateProcessId, 0);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -150,9 +162,17 @@ namespace Dalrotia.SavapiNET
                 return false;
             }
 
+            // The signature must match the file's content, so a file changed after signing fails.
+            // An expired certificate passes here, as validity times are ignored below too.
+            var trust = NativeMethods.VerifyFileSignature(filePath);
+            if (trust != 0 && trust != NativeMethods.CertificateExpired)
+            {
+                return false;
+            }
+
             var chain = new X509Chain();
             // The chain is built without revocation lookups and ignores certificate validity
-            // times. The subject must then contain the given name.
+            // times. The signer's name must then be the given name.
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
             if (!chain.Build(new X509Certificate2(signingCert)))
@@ -160,7 +180,7 @@ namespace Dalrotia.SavapiNET
                 return false;
             }
 
-            return signingCert.Subject.Contains("Dalrotia");
+            return new X509Certificate2(signingCert).GetNameInfo(X509NameType.SimpleName, false) == "Dalrotia";
         }
     }
 

@@ -34,6 +34,10 @@ namespace Dalrotia.SavapiNET.Tests
                     Savapi.OnAccessCreateScanners();
                     Assert.Equal(16, scanners.Count);
                     Assert.DoesNotContain(null, scanners);
+                    // After a reload, a scan through an on-access scanner keeps the instance that
+                    // the on-access side owns.
+                    Savapi.ReloadEngine(Savapi.GlobalInitProperties);
+                    scanners.ForEach(scanner => scanner.ScanFile(engine.Write("scanned.txt", "clean")));
                     Savapi.OnAccessStartScan();
                     var clean = engine.Write(Path.Combine("watched", "clean.txt"), "clean");
                     var infected = engine.Write(Path.Combine("watched", "eicar.com"), Engine.Eicar);
@@ -65,6 +69,9 @@ namespace Dalrotia.SavapiNET.Tests
                 Assert.Equal(Status.OANotInitialized, code(Savapi.OnAccessCreateScanners));
                 Assert.Equal(Status.OANotInitialized, code(Savapi.OnAccessStartScan));
             }
+            // An instance left without a scanner is passed over when on-access shuts down.
+            EventHandler<OnAccessInstanceEventArgs> noScanner = (sender, e) => e.scanner = null;
+            Savapi.OnAccessScannerInitCallback += noScanner;
             using (new Engine(onAccessScan: OnAccessScan.Enabled))
             {
                 Assert.Equal(Status.OANoInstancesCreated, code(Savapi.OnAccessStartScan));
@@ -74,6 +81,7 @@ namespace Dalrotia.SavapiNET.Tests
                 Savapi.OnAccessStartScan();
                 Assert.Equal(Status.OAScanInProgress, code(Savapi.OnAccessStartScan));
                 Savapi.OnAccessStopScan();
+                Savapi.OnAccessScannerInitCallback -= noScanner;
             }
         }
     }

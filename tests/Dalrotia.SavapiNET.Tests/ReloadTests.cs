@@ -59,6 +59,7 @@ namespace Dalrotia.SavapiNET.Tests
                 Savapi.EngineReloaded += onReloaded;
                 try
                 {
+                    var handlers = Savapi.EngineReloaded.GetInvocationList().Length;
                     using (var scanner = Savapi.CreateScanner())
                     {
                         var file = engine.Write("new.exe", NewContent);
@@ -81,6 +82,8 @@ namespace Dalrotia.SavapiNET.Tests
                         Assert.Equal(Status.VdfNotFound, e.Code);
                         Assert.Equal(2, reloaded);
                     }
+                    // A disposed scanner no longer listens for reloads.
+                    Assert.Equal(handlers, Savapi.EngineReloaded.GetInvocationList().Length);
                 }
                 finally
                 {
@@ -99,6 +102,24 @@ namespace Dalrotia.SavapiNET.Tests
             }
         }
 
+        /// <summary>
+        /// A throwaway certificate with the given name, and its key.
+        /// </summary>
+        private static X509Certificate2 MakeCertificate(string folder, string name, out string key)
+        {
+            key = Path.Combine(folder, name + ".key");
+            var certificateFile = Path.Combine(folder, name + ".pem");
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj \"/CN=" + name + "\" -keyout \"" + key + "\" -out \"" + certificateFile + "\"");
+            return new X509Certificate2(certificateFile);
+        }
+
+        private static void Sign(string updater, string key)
+        {
+            File.Delete(updater);
+            var certificateFile = Path.ChangeExtension(key, ".pem");
+            Run("osslsigncode", "sign -certs \"" + certificateFile + "\" -key \"" + key + "\" -in \"" + updater + ".unsigned\" -out \"" + updater + "\"");
+        }
+
         [Fact]
         public void UpdateEngineRunsOnlyASignedUpdaterAndReloads()
         {
@@ -114,11 +135,11 @@ namespace Dalrotia.SavapiNET.Tests
                 EventHandler<EventArgs> onReloaded = (sender, e) => reloaded.Set();
                 Savapi.Updater.UpdateFinished += onFinished;
                 Savapi.EngineReloaded += onReloaded;
-                // A throwaway certificate whose subject holds "Dalrotia", trusted only for this test.
-                var key = Path.Combine(engine.Folder, "key.pem");
-                var certificateFile = Path.Combine(engine.Folder, "certificate.pem");
-                Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj \"/CN=Dalrotia Test Signing\" -keyout " + key + " -out " + certificateFile);
-                var certificate = new X509Certificate2(certificateFile);
+                // Throwaway certificates, trusted only for this test: one named "Dalrotia", and one
+                // whose name merely holds it.
+                string key, otherKey;
+                var certificate = MakeCertificate(engine.Folder, "Dalrotia", out key);
+                var other = MakeCertificate(engine.Folder, "Not Dalrotia", out otherKey);
                 var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.ReadWrite);
                 try
@@ -127,9 +148,20 @@ namespace Dalrotia.SavapiNET.Tests
                     Assert.Empty(results);
 
                     var updater = Path.Combine(sdk, "avupdate.exe");
-                    Run("osslsigncode", "sign -certs " + certificateFile + " -key " + key + " -in " + updater + " -out " + updater + ".signed");
-                    File.Copy(updater + ".signed", updater, true);
+                    File.Move(updater, updater + ".unsigned");
                     store.Add(certificate);
+                    store.Add(other);
+                    Sign(updater, otherKey);
+                    Assert.Throws<InvalidProgramException>(() => Savapi.Updater.UpdateEngine());
+
+                    // Changed after signing.
+                    Sign(updater, key);
+                    var bytes = File.ReadAllBytes(updater);
+                    bytes[0x300] ^= 1;
+                    File.WriteAllBytes(updater, bytes);
+                    Assert.Throws<InvalidProgramException>(() => Savapi.Updater.UpdateEngine());
+
+                    Sign(updater, key);
                     var update = Path.Combine(sdk, "update");
                     Directory.CreateDirectory(update);
                     File.Copy(Path.Combine(sdk, "savapi.vdf"), Path.Combine(update, "savapi.vdf"));
@@ -147,9 +179,30 @@ namespace Dalrotia.SavapiNET.Tests
                     Savapi.Updater.UpdateEngine();
                     Assert.True(SpinWait.SpinUntil(() => results.Count > 0, 30000));
                     Assert.Equal(UpdateResult.NothingToUpdate, results[0]);
+
+                    // A reload that fails, here for an engine folder without signatures, does not
+                    // stop the next update's reload.
+                    Savapi.Uninitialize();
+                    Savapi.Initialize(new SavapiGlobalInitProperties { ProductId = 1, EngineDirectoryPath = Directory.CreateDirectory(Path.Combine(engine.Folder, "engine")).FullName, VdfsDirectoryPath = sdk }, ProtectionCloud.Disabled, OnAccessScan.Disabled, EngineReloadHandling.Automatic);
+                    File.Copy(Path.Combine(Engine.BinPath.Replace('\\', '/'), "savapi.vdf"), Path.Combine(update, "savapi.vdf"), true);
+                    AddSignature(update, "8.19.46.0");
+                    results.Clear();
+                    reloaded.Reset();
+                    Savapi.Updater.UpdateEngine();
+                    Assert.True(SpinWait.SpinUntil(() => results.Count > 0, 30000));
+                    Assert.Equal(UpdateResult.Success, results[0]);
+                    Assert.False(reloaded.Wait(1000));
+
+                    Savapi.Uninitialize();
+                    Savapi.Initialize(1);
+                    File.Copy(Path.Combine(Engine.BinPath.Replace('\\', '/'), "savapi.vdf"), Path.Combine(update, "savapi.vdf"), true);
+                    AddSignature(update, "8.19.47.0");
+                    Savapi.Updater.UpdateEngine();
+                    Assert.True(reloaded.Wait(30000));
                 }
                 finally
                 {
+                    store.Remove(other);
                     store.Remove(certificate);
                     store.Close();
                     Savapi.Updater.UpdateFinished -= onFinished;
