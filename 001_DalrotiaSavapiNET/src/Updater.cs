@@ -170,17 +170,18 @@ namespace Dalrotia.SavapiNET
                 return false;
             }
 
+            var certificate = new X509Certificate2(signingCert);
             var chain = new X509Chain();
             // The chain is built without revocation lookups and ignores certificate validity
             // times. The signer's name must then be the given name.
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid;
-            if (!chain.Build(new X509Certificate2(signingCert)))
+            if (!chain.Build(certificate))
             {
                 return false;
             }
 
-            return new X509Certificate2(signingCert).GetNameInfo(X509NameType.SimpleName, false) == "Dalrotia";
+            return certificate.GetNameInfo(X509NameType.SimpleName, false) == "Dalrotia";
         }
     }
 

@@ -34,6 +34,16 @@ namespace Dalrotia.SavapiNET.Tests
             File.WriteAllText(vdf, File.ReadAllText(vdf).Replace("version 8.19.44.12", "version " + version) + NewSignature);
         }
 
+        /// <summary>
+        /// Puts the deployed signature file, with the new signature under the given version, into
+        /// the update folder.
+        /// </summary>
+        private static void OfferUpdate(string update, string version)
+        {
+            File.Copy(Path.Combine(Engine.BinPath.Replace('\\', '/'), "savapi.vdf"), Path.Combine(update, "savapi.vdf"), true);
+            AddSignature(update, version);
+        }
+
         private static ScanStatus Scan(Scanner scanner, string file)
         {
             var status = ScanStatus.Error;
@@ -164,8 +174,7 @@ namespace Dalrotia.SavapiNET.Tests
                     Sign(updater, key);
                     var update = Path.Combine(sdk, "update");
                     Directory.CreateDirectory(update);
-                    File.Copy(Path.Combine(sdk, "savapi.vdf"), Path.Combine(update, "savapi.vdf"));
-                    AddSignature(update, "8.19.45.0");
+                    OfferUpdate(update, "8.19.45.0");
 
                     Savapi.Updater.UpdateEngine();
                     Assert.True(reloaded.Wait(30000));
@@ -184,8 +193,7 @@ namespace Dalrotia.SavapiNET.Tests
                     // stop the next update's reload.
                     Savapi.Uninitialize();
                     Savapi.Initialize(new SavapiGlobalInitProperties { ProductId = 1, EngineDirectoryPath = Directory.CreateDirectory(Path.Combine(engine.Folder, "engine")).FullName, VdfsDirectoryPath = sdk }, ProtectionCloud.Disabled, OnAccessScan.Disabled, EngineReloadHandling.Automatic);
-                    File.Copy(Path.Combine(Engine.BinPath.Replace('\\', '/'), "savapi.vdf"), Path.Combine(update, "savapi.vdf"), true);
-                    AddSignature(update, "8.19.46.0");
+                    OfferUpdate(update, "8.19.46.0");
                     results.Clear();
                     reloaded.Reset();
                     Savapi.Updater.UpdateEngine();
@@ -195,8 +203,7 @@ namespace Dalrotia.SavapiNET.Tests
 
                     Savapi.Uninitialize();
                     Savapi.Initialize(1);
-                    File.Copy(Path.Combine(Engine.BinPath.Replace('\\', '/'), "savapi.vdf"), Path.Combine(update, "savapi.vdf"), true);
-                    AddSignature(update, "8.19.47.0");
+                    OfferUpdate(update, "8.19.47.0");
                     Savapi.Updater.UpdateEngine();
                     Assert.True(reloaded.Wait(30000));
                 }
