@@ -60,10 +60,9 @@ namespace Dalrotia.SavapiNET
             {
                 try
                 {
-                    var p = sender as Process;
                     if (Interlocked.Exchange(ref handled, 1) == 0)
                     {
-                        HandleUpddateFinished(p);
+                        HandleUpdateFinished(sender as Process);
                     }
                 }
                 catch (Exception ex)
@@ -77,7 +76,7 @@ namespace Dalrotia.SavapiNET
             {
                 try
                 {
-                    HandleUpddateFinished(process);
+                    HandleUpdateFinished(process);
                 }
                 catch (Exception ex)
                 {
@@ -86,7 +85,7 @@ namespace Dalrotia.SavapiNET
             }
         }
 
-        private void HandleUpddateFinished(Process updateProcess)
+        private void HandleUpdateFinished(Process updateProcess)
         {
             if (updateProcess.ExitCode == -1)
             {
