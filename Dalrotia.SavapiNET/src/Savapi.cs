@@ -356,7 +356,7 @@ namespace Dalrotia.SavapiNET
         {
             // An unknown descriptor, or one without a scanner, is left alone; a disposed entry
             // leaves the list.
-            var index = onAccessPtrScanners.FindIndex(val => (IntPtr)val.savapi_fd == savapi_fd);
+            var index = onAccessPtrScanners.FindIndex(val => val.savapi_fd == savapi_fd);
             if (index >= 0)
             {
                 onAccessPtrScanners[index].scanner?.Dispose();
@@ -369,25 +369,25 @@ namespace Dalrotia.SavapiNET
         /// Static delegate fields keep the callbacks reachable; a delegate collected by the GC
         /// while native code still holds its pointer would crash the process on the next call.
         /// </summary>
-        private static OnAccessInstanceCallback _pinnedCallback;
-        private static OnAccessInstanceCallback _pinnedUCallback;
+        private static OnAccessInstanceCallback _pinnedInitCallback;
+        private static OnAccessInstanceCallback _pinnedUninitCallback;
         /// <summary>
         /// Create created scanners on given callbacks
         /// </summary>
         public static void OnAccessCreateScanners()
         {
             // Pin callbacks to prevent garbage collection and app crashes
-            if (_pinnedCallback == null)
+            if (_pinnedInitCallback == null)
             {
-                _pinnedCallback = OnAccessInitCallback;
+                _pinnedInitCallback = OnAccessInitCallback;
             }
-            if (_pinnedUCallback == null)
+            if (_pinnedUninitCallback == null)
             {
-                _pinnedUCallback = OnAccessUninitCallback;
+                _pinnedUninitCallback = OnAccessUninitCallback;
             }
             // Both callbacks must be created before this call, because native code may invoke them
             // for every instance it creates.
-            CheckResult(NativeMethods.SAVAPI_OA_create_instances(_pinnedCallback, _pinnedUCallback));
+            CheckResult(NativeMethods.SAVAPI_OA_create_instances(_pinnedInitCallback, _pinnedUninitCallback));
         }
 
         /// <summary>
