@@ -135,13 +135,12 @@ namespace Dalrotia.SavapiNET
             // The flag is set first so a concurrent enumeration stops queueing. Then each native
             // scan is aborted, and then pending paths are discarded.
             abortScan = true;
-            string tmp;
             foreach (ScannerAgent scanAgent in scanAgents)
             {
                 scanAgent.Scanner.AbortScan();
             }
             //empty the scanJobs queue
-            while (scanJobs.TryTake(out tmp))
+            while (scanJobs.TryTake(out _))
             {
                 Interlocked.Decrement(ref unfinishedScans);
             }
