@@ -89,7 +89,7 @@ namespace SecurityService
                     UUID = UniqueID.GenerateUniqueHardwareID()
                 };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -106,7 +106,7 @@ namespace SecurityService
 
                 Log.Exception("CRASH", e.ExceptionObject as Exception);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -130,7 +130,7 @@ namespace SecurityService
                 // shutdown continues.
                 SingletonServiceHelper<AntivirusService, IAntivirusService>.Instance.PauseRealtimeScanner();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
